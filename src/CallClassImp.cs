@@ -88,10 +88,10 @@ namespace melveTro
                         string algName = cert0.SigAlgName;
                         string oid = cert0.SigAlgOid;
                         X509Name suD = cert0.SubjectDN;
-                        Org.BouncyCastle.Math.BigInteger suI = cert0.SubjectUniqueID;
+                        Org.BouncyCastle.Asn1.DerBitString suI = cert0.SubjectUniqueID;
                         int ver = cert0.Version;
                         X509Name iD = cert0.IssuerDN;
-                        Org.BouncyCastle.Math.BigInteger iU = cert0.IssuerUniqueID;
+                        Org.BouncyCastle.Asn1.DerBitString iU = cert0.IssuerUniqueID;
                         bool itsVaild = cert0.IsValidNow;
                         // 체크하는 날짜에 유효한지
 
