@@ -17,8 +17,9 @@ namespace iTextSharp.text.pdf
 {
     public class PdfReader : IDisposable
     {
-        internal readonly byte[] bytes;
+        private readonly byte[] bytes;
         private readonly lgpl::iTextSharp.text.pdf.PdfReader reader;
+        private UglyToad.PdfPig.PdfDocument document;
 
         public PdfReader(string filename)
         {
@@ -36,9 +37,15 @@ namespace iTextSharp.text.pdf
             get { return reader.NumberOfPages; }
         }
 
+        internal UglyToad.PdfPig.PdfDocument Document
+        {
+            get { return document ?? (document = UglyToad.PdfPig.PdfDocument.Open(bytes)); }
+        }
+
         public void Dispose()
         {
             reader.Dispose();
+            document?.Dispose();
         }
     }
 
@@ -117,10 +124,7 @@ namespace iTextSharp.text.pdf.parser
     {
         public static string GetTextFromPage(PdfReader reader, int pageNumber)
         {
-            using (var document = UglyToad.PdfPig.PdfDocument.Open(reader.bytes))
-            {
-                return document.GetPage(pageNumber).Text;
-            }
+            return reader.Document.GetPage(pageNumber).Text;
         }
     }
 }
