@@ -25,7 +25,7 @@ namespace melveTro
         // 자동화 프로세스용
         public void viewCertificate(string pdfFile) 
         {
-            PdfReader reader = new PdfReader(pdfFile);
+            using PdfReader reader = new PdfReader(pdfFile);
             AcroFields af = reader.AcroFields;
             List<string> names = af.GetSignatureNames();
 
@@ -49,7 +49,7 @@ namespace melveTro
         // PDF FILE 체크 후 성공이면 name(사업자명) 넘김
         public string verifyPdfSignature(string pdfFile, ref int outResult)
         {
-            PdfReader reader = new PdfReader(pdfFile);
+            using PdfReader reader = new PdfReader(pdfFile);
             AcroFields af = reader.AcroFields;
             try {
                 List<string> names = af.GetSignatureNames();
@@ -94,6 +94,10 @@ namespace melveTro
                         Org.BouncyCastle.Asn1.DerBitString iU = cert0.IssuerUniqueID;
                         bool itsVaild = cert0.IsValidNow;
                         // 체크하는 날짜에 유효한지
+                        if (!itsVaild) {
+                            outResult = -1;
+                            return "NONE";
+                        }
 
                         string ret = "intechsvc$" + pdfFile + "$" + g + "$" + d + "$" + digestAlgo + "$" + iD + "$" + sno + "$" + validFrom + "$" + validTo;
                         outResult = 1;
@@ -127,8 +131,11 @@ namespace melveTro
                 string startStr = "유\u3000효\u3000기\u3000간\u3000:\u3000";
 
                 int startIdx = hello.IndexOf(startStr, 0);
+                if (startIdx == -1) {
+                    return "NONE";
+                }
 
-                string returnStr = hello.Substring(startIdx + startStr.Length, 10);
+                string returnStr = hello.Substring(startIdx + startStr.Length, Math.Min(10, hello.Length - startIdx - startStr.Length));
 
                 return returnStr;
             }
@@ -159,10 +166,10 @@ namespace melveTro
                     }
                 }
 
-                string returnStr = hello.Substring(startIdx + startStr.Length, 10);
+                string returnStr = hello.Substring(startIdx + startStr.Length, Math.Min(10, hello.Length - startIdx - startStr.Length));
                 DateTime md;
                 string format = "yyyy/MM/dd";
-                if (DateTime.TryParseExact(returnStr, format, null, DateTimeStyles.None, out md)) {
+                if (DateTime.TryParseExact(returnStr, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out md)) {
                     if (DateTime.Now.Date > md.Date) {  // 유효기간 초과
                         return 0;
                     } else {

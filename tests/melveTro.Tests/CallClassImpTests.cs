@@ -18,7 +18,7 @@ namespace melveTro.Tests
     {
         private const string Validity = "유\u3000효\u3000기\u3000간\u3000:\u3000";
         private static readonly AsymmetricCipherKeyPair key = MakeKey();
-        private static readonly X509Certificate cert = MakeCertificate();
+        private static readonly X509Certificate cert = MakeCertificate(DateTime.UtcNow.AddYears(1));
         private readonly ICallClass security = new CallClassImp();
 
         private static AsymmetricCipherKeyPair MakeKey()
@@ -28,19 +28,19 @@ namespace melveTro.Tests
             return generator.GenerateKeyPair();
         }
 
-        private static X509Certificate MakeCertificate()
+        private static X509Certificate MakeCertificate(DateTime notAfter)
         {
             var generator = new X509V3CertificateGenerator();
             generator.SetSerialNumber(BigInteger.ValueOf(4242));
             generator.SetIssuerDN(new X509Name("CN=Test Signer"));
             generator.SetSubjectDN(new X509Name("CN=Test Signer"));
-            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            generator.SetNotBefore(notAfter.AddYears(-1).AddDays(-1));
+            generator.SetNotAfter(notAfter);
             generator.SetPublicKey(key.Public);
             return generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", key.Private));
         }
 
-        private static string MakePdf(string text, bool signed, Action<Stream> change = null)
+        private static string MakePdf(string text, bool signed, Action<Stream> change = null, X509Certificate signer = null)
         {
             var output = new MemoryStream();
             var document = new Document();
@@ -53,7 +53,7 @@ namespace melveTro.Tests
                 var reader = new PdfReader(output.ToArray());
                 output = new MemoryStream();
                 var stamper = PdfStamper.CreateSignature(reader, output, '\0');
-                stamper.SignatureAppearance.SetCrypto(key.Private, new[] { cert }, null, PdfSignatureAppearance.WincerSigned);
+                stamper.SignatureAppearance.SetCrypto(key.Private, new[] { signer ?? cert }, null, PdfSignatureAppearance.WincerSigned);
                 stamper.Close();
             }
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
@@ -96,7 +96,7 @@ namespace melveTro.Tests
         }
 
         [Fact]
-        public void VerifyPdfSignatureRejectsUnsignedAppendedAndAlteredPdf()
+        public void VerifyPdfSignatureRejectsUnsignedAppendedAlteredAndExpiredPdf()
         {
             int result = 9;
             Assert.Equal("NONE", security.verifyPdfSignature(MakePdf("x", false), ref result));
@@ -106,12 +106,16 @@ namespace melveTro.Tests
             result = 9;
             Assert.Equal("NONE", security.verifyPdfSignature(MakePdf("x", true, AlterHeader), ref result));
             Assert.Equal(-1, result);
+            result = 9;
+            Assert.Equal("NONE", security.verifyPdfSignature(MakePdf("x", true, null, MakeCertificate(DateTime.UtcNow.AddDays(-1))), ref result));
+            Assert.Equal(-1, result);
         }
 
         [Fact]
         public void ExtractTextFromPdfGivesValidityDate()
         {
             Assert.Equal("2099/12/31", security.extractTextFromPdf(MakePdf("문서 " + Validity + "2099/12/31", false)));
+            Assert.Equal("NONE", security.extractTextFromPdf(MakePdf("no date here", false)));
         }
 
         [Theory]
