@@ -10,7 +10,6 @@ using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
 using iTextSharp.text.pdf.parser;
 using Org.BouncyCastle.Asn1.X509;
-using RectangleJ = iTextSharp.text.Rectangle;
 
 namespace melveTro
 {

@@ -6,13 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace iTextSharp.text
-{
-    public class Rectangle
-    {
-    }
-}
-
 namespace iTextSharp.text.pdf
 {
     public class PdfReader : IDisposable
