@@ -72,10 +72,10 @@ namespace melveTro
                             return "NONE";
                         }
 
-                        DateTime d = pkcs7.SignDate;
+                        DateTime signDate = pkcs7.SignDate;
                         Org.BouncyCastle.X509.X509Certificate[] certChain = pkcs7.Certificates;
 
-                        string g = pkcs7.SignName;    // 서명자명 추출
+                        string signName = pkcs7.SignName;    // 서명자명 추출
                         string hashAlgo = pkcs7.GetHashAlgorithm();
                         string digestAlgo = pkcs7.GetDigestAlgorithm();
 
@@ -86,19 +86,19 @@ namespace melveTro
                         Org.BouncyCastle.Math.BigInteger sno = cert0.SerialNumber;
                         string algName = cert0.SigAlgName;
                         string oid = cert0.SigAlgOid;
-                        X509Name suD = cert0.SubjectDN;
-                        Org.BouncyCastle.Asn1.DerBitString suI = cert0.SubjectUniqueID;
+                        X509Name subjectDN = cert0.SubjectDN;
+                        Org.BouncyCastle.Asn1.DerBitString subjectUniqueID = cert0.SubjectUniqueID;
                         int ver = cert0.Version;
-                        X509Name iD = cert0.IssuerDN;
-                        Org.BouncyCastle.Asn1.DerBitString iU = cert0.IssuerUniqueID;
-                        bool itsVaild = cert0.IsValidNow;
+                        X509Name issuerDN = cert0.IssuerDN;
+                        Org.BouncyCastle.Asn1.DerBitString issuerUniqueID = cert0.IssuerUniqueID;
+                        bool isValid = cert0.IsValidNow;
                         // 체크하는 날짜에 유효한지
-                        if (!itsVaild) {
+                        if (!isValid) {
                             outResult = -1;
                             return "NONE";
                         }
 
-                        string ret = "intechsvc$" + pdfFile + "$" + g + "$" + d + "$" + digestAlgo + "$" + iD + "$" + sno + "$" + validFrom + "$" + validTo;
+                        string ret = "intechsvc$" + pdfFile + "$" + signName + "$" + signDate + "$" + digestAlgo + "$" + issuerDN + "$" + sno + "$" + validFrom + "$" + validTo;
                         outResult = 1;
                         return ret;
                     }
