@@ -126,15 +126,15 @@ namespace melveTro
                     text.Append(pageText);
                 }
 
-                string hello = text.ToString();
+                string pdfText = text.ToString();
                 string startStr = "유\u3000효\u3000기\u3000간\u3000:\u3000";
 
-                int startIdx = hello.IndexOf(startStr, 0);
+                int startIdx = pdfText.IndexOf(startStr, 0);
                 if (startIdx == -1) {
                     return "NONE";
                 }
 
-                string returnStr = hello.Substring(startIdx + startStr.Length, Math.Min(10, hello.Length - startIdx - startStr.Length));
+                string returnStr = pdfText.Substring(startIdx + startStr.Length, Math.Min(10, pdfText.Length - startIdx - startStr.Length));
 
                 return returnStr;
             }
@@ -154,22 +154,22 @@ namespace melveTro
                     text.Append(pageText);
                 }
 
-                string hello = text.ToString();
+                string pdfText = text.ToString();
                 string startStr = "유\u3000효\u3000기\u3000간\u3000:\u3000";
-                int startIdx = hello.IndexOf(startStr, 0);
+                int startIdx = pdfText.IndexOf(startStr, 0);
                 if (startIdx == -1) {
                     startStr = "Expirationdate\u3000:\u3000";
-                    startIdx = hello.IndexOf(startStr, 0);
+                    startIdx = pdfText.IndexOf(startStr, 0);
                     if (startIdx == -1) {
                         return -1;
                     }
                 }
 
-                string returnStr = hello.Substring(startIdx + startStr.Length, Math.Min(10, hello.Length - startIdx - startStr.Length));
-                DateTime md;
+                string returnStr = pdfText.Substring(startIdx + startStr.Length, Math.Min(10, pdfText.Length - startIdx - startStr.Length));
+                DateTime validDate;
                 string format = "yyyy/MM/dd";
-                if (DateTime.TryParseExact(returnStr, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out md)) {
-                    if (DateTime.Now.Date > md.Date) {  // 유효기간 초과
+                if (DateTime.TryParseExact(returnStr, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out validDate)) {
+                    if (DateTime.Now.Date > validDate.Date) {  // 유효기간 초과
                         return 0;
                     } else {
                         return 1;
